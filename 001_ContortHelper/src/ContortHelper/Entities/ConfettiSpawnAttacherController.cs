@@ -1,0 +1,38 @@
+using System;
+using System.Linq;
+using Celeste;
+using Celeste.Mod.Entities;
+using Microsoft.Xna.Framework;
+using Monocle;
+using static Celeste.GFX;
+
+namespace ContortHelper {
+	[CustomEntity("ContortHelper/ConfettiSpawnAttacherController")]
+	public class ConfettiSpawnAttacherController : ControllerEntity, IConfetti {
+		public ConfettiSpawnAttacherController(ConfettiSpawnAttacher attacher) => this.attacher = attacher;
+		
+		public ConfettiSpawnAttacherController(EntityData data, Vector2 offset) : this(
+			new ConfettiSpawnAttacher(offset, 0, 0, data.Enum("attachTo", AttachTo.Player),
+				data.Attr("audioEvent", "event:/game/07_summit/checkpoint_confetti"), data.Int("amount", 30),
+				data.Int("depth", -10000) - 10,
+				EntityDatas.Textures(data, Game, "textures", "particles/confetti").ToArray(),
+				EntityDatas.Colors(data, "colors", ColorUtilities.Colors("fe2074,205efe,cefe20")).ToArray(),
+				EntityDatas.Vector2(data, "offsetX", -3, 3, "Minimum", "Maximum"),
+				EntityDatas.Vector2(data, "offsetY", -3, 3, "Minimum", "Maximum"),
+				EntityDatas.Vector2(data, "duration", 2, 4, "Minimum", "Maximum"),
+				EntityDatas.Vector2(data, "fallSpread", 0, 0, "Minimum", "Maximum"),
+				EntityDatas.Vector2(data, "fallSpeed", 20, 20, "Minimum", "Maximum"), data.Float("rotation", 4f),
+				EntityDatas.Vector2(data, "delaySpawn", 0.25f, 0.25f, "Minimum", "Maximum"),
+				data.Int("amountPerUpdate", 1), data.Bool("confettiAllAtOnce"))) { }
+
+		private readonly ConfettiSpawnAttacher attacher;
+
+		public override void Added(Scene scene) {
+			base.Added(scene);
+			Level level = (Level) scene;
+			attacher.Collider = new Hitbox(level.Bounds.Width, level.Bounds.Height, 0, 0);
+			scene.Add(attacher);
+			RemoveSelf();
+		}
+	}
+}
