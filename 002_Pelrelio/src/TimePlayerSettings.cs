@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Monocle;
-using MonoMod.Cil;
 
 namespace Celeste.Mod.Pelrelio
 {

@@ -25,6 +25,7 @@ namespace Celeste.Mod.Pelrelio
             On.Celeste.FinalBossShot.OnPlayer += CustomBossShotOnPlayer;
             On.Celeste.FireBall.OnPlayer += CustomFireBallOnPlayer;
             On.Celeste.FireBall.OnBounce += CustomFireBallOnBounce;
+            On.Celeste.Killbox.OnPlayer += CustomKillboxOnPlayer;
             On.Celeste.Lightning.OnPlayer += CustomLightningOnPlayer;
             On.Celeste.RisingLava.OnPlayer += CustomRisingLavaOnPlayer;
             On.Celeste.RotateSpinner.OnPlayer += CustomRotateSpinnerOnPlayer;
@@ -39,6 +40,7 @@ namespace Celeste.Mod.Pelrelio
             On.Celeste.TrackSpinner.OnPlayer += CustomTrackSpinnerOnPlayer;
             On.Celeste.DustTrackSpinner.OnPlayer += CustomDustTrackSpinnerOnPlayer;
             On.Celeste.TriggerSpikes.OnCollide += CustomTriggerSpikesOnPlayer;
+            On.Celeste.Refill.OnPlayer += CustomRefillOnPlayer;
 
             hookVivSpinner = null;
         }
@@ -55,6 +57,7 @@ namespace Celeste.Mod.Pelrelio
             On.Celeste.FinalBossShot.OnPlayer -= CustomBossShotOnPlayer;
             On.Celeste.FireBall.OnPlayer -= CustomFireBallOnPlayer;
             On.Celeste.FireBall.OnBounce -= CustomFireBallOnBounce;
+            On.Celeste.Killbox.OnPlayer -= CustomKillboxOnPlayer;
             On.Celeste.Lightning.OnPlayer -= CustomLightningOnPlayer;
             On.Celeste.RisingLava.OnPlayer -= CustomRisingLavaOnPlayer;
             On.Celeste.RotateSpinner.OnPlayer -= CustomRotateSpinnerOnPlayer;
@@ -69,6 +72,7 @@ namespace Celeste.Mod.Pelrelio
             On.Celeste.TrackSpinner.OnPlayer -= CustomTrackSpinnerOnPlayer;
             On.Celeste.DustTrackSpinner.OnPlayer -= CustomDustTrackSpinnerOnPlayer;
             On.Celeste.TriggerSpikes.OnCollide -= CustomTriggerSpikesOnPlayer;
+            On.Celeste.Refill.OnPlayer -= CustomRefillOnPlayer;
 
             hookVivSpinner?.Dispose();
         }

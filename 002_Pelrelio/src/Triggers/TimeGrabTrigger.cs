@@ -1,6 +1,7 @@
 using System;
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
+using Monocle;
 
 namespace Celeste.Mod.Pelrelio {
     /// <summary>

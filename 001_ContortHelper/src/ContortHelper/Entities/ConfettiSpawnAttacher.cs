@@ -50,7 +50,7 @@ namespace ContortHelper {
 			data.Height,
 			 data.Enum("attachTo", AttachTo.Player),data.Attr("audioEvent", "event:/game/07_summit/checkpoint_confetti"), data.Int("amount", 30),
 			data.Int("depth", -10000) - 10,
-			 EntityDatas.Textures(data, Game, "textures", "particles/confetti").ToArray(),EntityDatas.Colors(data, "colors", ColorUtilities.Colors("fe2074,205efe,cefe20")).ToArray(),
+			 EntityDatas.Textures(data, GFX.Game, "textures", "particles/confetti").ToArray(),EntityDatas.Colors(data, "colors", ColorUtilities.Colors("fe2074,205efe,cefe20")).ToArray(),
 			EntityDatas.Vector2(data, "offsetX", -3, 3, "Minimum", "Maximum"),
 			 EntityDatas.Vector2(data, "offsetY", -3, 3, "Minimum", "Maximum"),
 			EntityDatas.Vector2(data, "duration", 2, 4, "Minimum", "Maximum"),
@@ -78,7 +78,7 @@ namespace ContortHelper {
 			if (active)
 				return;
 			Level level = (Level) Scene;
-			var entities = AttachTos.GetEntitiesFromAttachTo(level.Entities, attachTo, typeof(IConfetti));
+			var entities = AttachTos.GetEntitiesFromAttachTo(level.Entities, attachTo, new[] { typeof(IConfetti) });
 			if (confettiAllAtOnce)
 				foreach (Entity entity in entities.Where(entity => {
 					try {

@@ -13,7 +13,7 @@ namespace ContortHelper {
 		public ConfettiSpawnZoneController(EntityData data, Vector2 offset) : this(
 			new ConfettiSpawnZone(offset, 0, 0, data.Attr("audioEvent", "event:/game/07_summit/checkpoint_confetti"),
 				data.Int("amount", 30), data.Int("depth", -10000) - 10,
-				EntityDatas.Textures(data, Game, "textures", "particles/confetti").ToArray(),
+				EntityDatas.Textures(data, GFX.Game, "textures", "particles/confetti").ToArray(),
 				EntityDatas.Colors(data, "colors", ColorUtilities.Colors("fe2074,205efe,cefe20")).ToArray(),
 				EntityDatas.Vector2(data, "offsetX", -3, 3, "Minimum", "Maximum"),
 				EntityDatas.Vector2(data, "offsetY", -3, 3, "Minimum", "Maximum"),

@@ -26,7 +26,7 @@ namespace ContortHelper {
 		public ConfettiSpawnerPath(EntityData data, Vector2 offset) : this(data.Position + offset,
 			data.Attr("audioEvent", "event:/game/07_summit/checkpoint_confetti"), data.Int("amount", 30),
 			data.Int("depth", -10000) - 10,
-			EntityDatas.Textures(data, Game, "textures", DefaultTexture).ToArray(),
+			EntityDatas.Textures(data, GFX.Game, "textures", DefaultTexture).ToArray(),
 			EntityDatas.Colors(data, "colors", ColorUtilities.Colors("fe2074,205efe,cefe20")).ToArray(),
 			EntityDatas.Vector2(data, "offsetX", -3, 3, "Minimum", "Maximum"),
 			EntityDatas.Vector2(data, "offsetY", -3, 3, "Minimum", "Maximum"),

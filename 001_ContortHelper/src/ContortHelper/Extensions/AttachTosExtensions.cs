@@ -8,7 +8,7 @@ namespace ContortHelper {
     public static class AttachTos {
         public static IEnumerable<Entity> GetEntitiesFromAttachTo(this EntityList entities, AttachTo attachTo, IEnumerable<Type> notAllowed)
             => attachTo switch {
-                AttachTo.All => entities.Where(e => !notAllowed.Contains(e.GetType())),
+                AttachTo.All => entities.Where(e => !notAllowed.Any(t => t.IsInstanceOfType(e))),
                 AttachTo.Player => EntitiesOfType<Player>(entities),
                 AttachTo.Spikes => EntitiesOfType<Spikes>(entities),
                 AttachTo.ZipMover => EntitiesOfType<ZipMover>(entities),

@@ -67,7 +67,7 @@ namespace ContortHelper {
             EntityID id) : base(data, offset) {
             this.id = id;
             this.neededFlags = EntityDatas.EnumerableParse(data, "neededFlags", new string[] { }).ToArray();
-            this.flagsAfterInvoke = EntityDatas.EnumerableParse(data, "flagsAfterEntry", new string[]{}).ToArray();
+            this.flagsAfterInvoke = EntityDatas.EnumerableParse(data, "flagsAfterInvoke", new string[]{}).ToArray();
             this.Delay = data.Float("delay", 0.0f);
             this.occurOnEnter = data.Bool("occurOnEnter", true);
             this.OneUse = data.Bool("oneUse");

@@ -25,7 +25,7 @@ namespace ContortHelper {
 			audioEvent = data.Attr("audioEvent", "event:/game/07_summit/checkpoint_confetti");
 			amount = data.Int("amount", 30);
 			depth = data.Int("depth", -10000) - 10;
-			textures = EntityDatas.Textures(data, Game, "textures", "particles/confetti").ToArray();
+			textures = EntityDatas.Textures(data, GFX.Game, "textures", "particles/confetti").ToArray();
 			colors = EntityDatas.Colors(data, "colors", ColorUtilities.Colors("fe2074,205efe,cefe20")).ToArray();
 			offsetX = EntityDatas.Vector2(data, "offsetX", -3, 3, "Minimum", "Maximum");
 			offsetY = EntityDatas.Vector2(data, "offsetY", -3, 3, "Minimum", "Maximum");

@@ -642,70 +642,7 @@ namespace ContortHelper {
                     }
                 }
 
-                switch (this.momentumOperation) {
-                    case ArithmeticOperations.Addition:
-                        switch (this.momentumOnlyY) {
-                            case false:
-                                player.Speed.X += this.momentumModifier.X;
-                                break;
-                        }
-                        switch (this.momentumOnlyX) {
-                            case false:
-                                player.Speed.Y += this.momentumModifier.Y;
-                                break;
-                        }
-                        break;
-                    case ArithmeticOperations.Subtraction:
-                        switch (this.momentumOnlyY) {
-                            case false:
-                                player.Speed.X -= this.momentumModifier.X;
-                                break;
-                        }
-                        switch (this.momentumOnlyX) {
-                            case false:
-                                player.Speed.Y -= this.momentumModifier.Y;
-                                break;
-                        }
-                        break;
-                    case ArithmeticOperations.Multiplication:
-                        switch (this.momentumOnlyY) {
-                            case false:
-                                player.Speed.X *= this.momentumModifier.X;
-                                break;
-                        }
-                        switch (this.momentumOnlyX) {
-                            case false:
-                                player.Speed.Y *= this.momentumModifier.Y;
-                                break;
-                        }
-                        break;
-                    case ArithmeticOperations.Division:
-                        switch (this.momentumOnlyY) {
-                            case false:
-                                player.Speed.X /= this.momentumModifier.X;
-                                break;
-                        }
-                        switch (this.momentumOnlyX) {
-                            case false:
-                                player.Speed.Y /= this.momentumModifier.Y;
-                                break;
-                        }
-                        break;
-                    case ArithmeticOperations.Set:
-                        switch (this.momentumOnlyY) {
-                            case false:
-                                player.Speed.X = this.momentumModifier.X;
-                                break;
-                        }
-                        switch (this.momentumOnlyX) {
-                            case false:
-                                player.Speed.Y = this.momentumModifier.Y;
-                                break;
-                        }
-                        break;
-                    default:
-                        throw new ArgumentOutOfRangeException();
-                }
+                MomentumModifierTrigger.ModifyMomentum(player, this.momentumModifier, this.momentumOperation, this.momentumOnlyX, this.momentumOnlyY);
                 switch (!String.IsNullOrWhiteSpace(this.musicEvent)) {
                     case true:
                         Audio.SetMusic(this.musicEvent);

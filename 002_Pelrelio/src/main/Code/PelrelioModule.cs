@@ -1,4 +1,4 @@
-using Celeste.Mod.Pelrelio.HealingHands;
+using System;
 
 namespace Celeste.Mod.Pelrelio
 {
@@ -9,7 +9,10 @@ namespace Celeste.Mod.Pelrelio
             Instance = this;
         }
 
+        public override Type SessionType => typeof(PelrelioSession);
         public static PelrelioSession Session => (PelrelioSession) Instance._Session;
+
+        public override Type SettingsType => typeof(PelrelioSettings);
         public static PelrelioSettings Settings => (PelrelioSettings) Instance._Settings;
 
         public override void Load() {
@@ -17,6 +20,17 @@ namespace Celeste.Mod.Pelrelio
             BoostCapTrigger.Load();
             BoostPad.OnLoad();
             FixedSpeedTrigger.Load();
+            new TimePlayerSettings();
+            TimePlayerSettings.OnLoad();
+            HazardHooks.OnLoad();
+            CustomRainBG.OnLoad();
+            TimeGrabTrigger.Load();
+            TimeRotateSpinner.OnLoad();
+            TimeController.Load();
+        }
+
+        public override void Initialize() {
+            HazardHooks.LoadOptionals();
         }
 
         public override void Unload() {
@@ -24,6 +38,12 @@ namespace Celeste.Mod.Pelrelio
             BoostCapTrigger.Unload();
             BoostPad.OnUnload();
             FixedSpeedTrigger.Unload();
+            TimePlayerSettings.OnUnload();
+            HazardHooks.OnUnload();
+            CustomRainBG.OnUnload();
+            TimeGrabTrigger.Unload();
+            TimeRotateSpinner.OnUnload();
+            TimeController.Unload();
         }
 
     }

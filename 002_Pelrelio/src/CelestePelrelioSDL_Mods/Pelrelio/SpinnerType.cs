@@ -1,0 +1,9 @@
+namespace Celeste.Mod.Pelrelio
+{
+    public enum SpinnerType
+    {
+        Star,
+        Dust,
+        Blade
+    }
+}

@@ -1,0 +1,10 @@
+namespace Celeste.Mod.Pelrelio
+{
+    public enum StopType
+    {
+        None,
+        Blue,
+        Green,
+        Unchanged
+    }
+}
