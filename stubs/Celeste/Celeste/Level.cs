@@ -117,6 +117,7 @@ namespace Celeste {
         public void UnloadLevel() {
             foreach (Entity entity in Entities)
                 if (!entity.TagCheck(Tags.Global)) Remove(entity);
+            Entities.UpdateLists();
         }
 
         public override void Update() {

@@ -26,7 +26,8 @@ namespace Monocle {
         public float AbsoluteBottom => AbsoluteTop + Height;
         public Rectangle Bounds => new Rectangle((int) AbsoluteLeft, (int) AbsoluteTop, (int) Width, (int) Height);
 
-        public bool Collide(Entity entity) => entity.Collider != null && Collide(entity.Collider);
+        /// <summary>As Monocle's: an entity with no collider is a collider type it cannot collide against.</summary>
+        public bool Collide(Entity entity) => entity.Collider != null ? Collide(entity.Collider) : throw new Exception("Collisions against the collider type are not implemented!");
         public abstract bool Collide(Collider other);
         public abstract bool Collide(Vector2 point);
         public abstract bool Collide(Rectangle rect);
@@ -97,7 +98,7 @@ namespace Monocle {
         public Viewport Viewport;
 
         public Camera(int width, int height) => Viewport = new Viewport(width, height);
-        public Camera() : this(Engine.Width, Engine.Height) { }
+        public Camera() : this(320, 180) { }
 
         public float X { get => Position.X; set => Position.X = value; }
         public float Y { get => Position.Y; set => Position.Y = value; }

@@ -8,16 +8,16 @@ namespace Monocle {
         public static Engine Instance { get; private set; }
         public static GraphicsDeviceManager Graphics { get; private set; }
         public static Commands Commands { get; } = new Commands();
-        public static int Width { get; private set; } = 320;
-        public static int Height { get; private set; } = 180;
-        public static int ViewWidth => Width * 3;
-        public static int ViewHeight => Height * 3;
+        public static int Width { get; private set; } = 1920;
+        public static int Height { get; private set; } = 1080;
+        public static int ViewWidth { get; private set; } = 960;
+        public static int ViewHeight { get; private set; } = 540;
         public static float DeltaTime { get; private set; }
         public static float RawDeltaTime { get; private set; }
         public static float TimeRate = 1f;
         public static float FreezeTimer;
         public static ulong FrameCounter { get; private set; }
-        public static Matrix ScreenMatrix = Matrix.CreateScale(ViewWidth / 1920f);
+        public static Matrix ScreenMatrix = Matrix.CreateScale((float) ViewWidth / Width);
         public static Scene Scene { get => Instance.scene; set => Instance.nextScene = value; }
 
         private Scene scene;

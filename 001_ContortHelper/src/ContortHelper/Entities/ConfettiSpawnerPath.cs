@@ -15,7 +15,7 @@ namespace ContortHelper {
 			float rotation, float delaySpawn, Vector2 node, float moveSpeed, Ease.Easer moveEaser) : base(position,
 			audioEvent, amount, depth, textures, colors, offsetX, offsetY, duration, fallSpread, fallSpeed, rotation,
 			delaySpawn) {
-			var tween = Tween.Create(Tween.TweenMode.Looping, moveEaser, moveSpeed);
+			var tween = Tween.Create(Tween.TweenMode.Looping, moveEaser, moveSpeed, true);
 			tween.OnUpdate = t => Position = goBack
 				? Vector2.Lerp(node, position, t.Eased)
 				: Vector2.Lerp(position, node, t.Eased);

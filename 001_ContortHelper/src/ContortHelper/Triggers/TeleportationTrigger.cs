@@ -430,6 +430,7 @@ namespace ContortHelper {
             Player player = this.Scene.Tracker.GetEntity<Player>();
             switch (this.onlyInvokeWithGolden && !level.Session.GrabbedGolden) {
                 case true:
+                    this.active = false;
                     yield break;
             }
             this.Add(new Coroutine(this.LockRoom(player, level.Bounds)));
