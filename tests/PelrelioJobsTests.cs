@@ -98,7 +98,7 @@ namespace Tests {
             Assert.True(StepUntil(() => Host.Player.Speed.Y <= -140f, 90, walk));
             Assert.Equal(new Vector2(toX, toY), Host.Player.Position);
         }
-    
+
         [Fact]
         public void FixedLaunchSpringLaunchesHoldablesAndPuffersFromItsOffset() {
             Host.PlayRoom("<theoCrystal id=\"6\" x=\"104\" y=\"140\"/><eyebomb id=\"7\" x=\"204\" y=\"150\"/>" +
@@ -143,7 +143,7 @@ namespace Tests {
             Host.Step(20);
             Assert.Equal((0f, 160f), (Host.Player.Speed.X, Host.Player.Y));
         }
-    
+
         // ---- P8 rain ----
 
         private const string Rain = "<Backgrounds><pelrelio.rainbg/></Backgrounds>";
@@ -188,6 +188,7 @@ namespace Tests {
             Host.PlayRoom("", "<pelrelio.timegrabtrigger id=\"1\" x=\"0\" y=\"0\" width=\"100\" height=\"184\"/>", Rain);
             Host.Step(2);
             Host.Step(1, Keys.T);
+            Host.Step(2);
             float[] before = Drops.Select(d => d.Y).ToArray();
             Host.Step(5);
             Assert.Equal(before, Drops.Select(d => d.Y));

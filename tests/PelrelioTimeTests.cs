@@ -94,5 +94,14 @@ namespace Tests {
             Host.Step(1, Keys.Right, TimeStop);
             Assert.True(Moved(10).spinner > 2f);
         }
+
+        [Fact]
+        public void TimeStop_SaveAndQuitInsideTheTriggerEndsTheStop() {
+            Host.PlayRoom(Spinner, Grab("green"));
+            Host.Step(2, Keys.Right);
+            Host.Level.Exit(LevelExit.Mode.SaveAndQuit);
+            Assert.Equal(1f, TimePlayerSettings.instance.timeStep1);
+            Assert.True(TimeController.instance.deactivate);
+        }
     }
 }

@@ -73,7 +73,7 @@ namespace Celeste.Mod.Pelrelio {
             if (mode == LevelExit.Mode.SaveAndQuit)
             {
                 Player player = level.Tracker.GetEntity<Player>();
-                if (player != null && player.CollideCheck<BoostCapTrigger>())
+                if (player != null && player.CollideCheck<TimeGrabTrigger>())
                     changeSettings(false, StopType.Unchanged);
             }
         }
