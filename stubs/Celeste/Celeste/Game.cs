@@ -309,11 +309,7 @@ namespace Celeste {
         }
 
         public bool Check(Player player) {
-            if (!Entity.Collidable) return false;
-            Collider old = Entity.Collider;
-            if (Collider != null) Entity.Collider = Collider;
-            bool hit = player.CollideCheck(Entity);
-            Entity.Collider = old;
+            bool hit = Entity.Collidable && Overlap.Check(Entity, Collider, player);
             if (hit) OnCollide?.Invoke(player);
             return hit;
         }
