@@ -50,8 +50,13 @@ namespace Tests {
         // ---- C2 custom shader effects ----
 
         [Fact]
-        public void CustomEffectTriggerAppliesItsEffectToTheGameplayBuffer() {
+        public void CustomEffectTriggerAppliesItsEffectToTheGameplayBufferOnce() {
             string path = WriteEffect("SpriteEffect");
+            Host.Start();
+            var matrix = EffectsManager.LoadEffect(path).Parameters["MatrixTransform"];
+            Matrix old = matrix.GetValueMatrix();
+            // The effect moves the picture 3 pixels right and 2 down; applied twice, it would move it 6 and 4.
+            matrix.SetValue(Matrix.CreateTranslation(3, 2, 0) * Matrix.CreateOrthographicOffCenter(0, 320, 180, 0, 0, -1));
             try {
                 Host.PlayRoom("", Trigger("CustomEffectTrigger", $"effect=\"{path}\""));
                 Host.Step(3);
@@ -59,8 +64,15 @@ namespace Tests {
                 Color[] with = Pixels();
                 EffectsManager.SafeClear();
                 Host.Step(1);
-                Assert.NotEqual(Pixels(), with);
-            } finally { EffectsManager.SafeClear(); }
+                Color[] without = Pixels();
+                Assert.NotEqual(without, with);
+                for (int y = 0; y < 178; y++)
+                    for (int x = 0; x < 317; x++)
+                        Assert.True(without[y * 320 + x] == with[(y + 2) * 320 + x + 3], $"({x}, {y})");
+            } finally {
+                matrix.SetValue(old);
+                EffectsManager.SafeClear();
+            }
         }
 
         [Fact]
@@ -171,6 +183,14 @@ namespace Tests {
                 Assert.True(output.Split("shake:").Length - 1 >= 4, output);
                 Assert.Contains(Host.Level.Entities.OfType<BetterLightningStrike>(), s => s.Position == new Vector2(100, 20));
                 Assert.True(Host.Count<BetterLightningStrike>() >= 3);
+
+                // The chance of flashing over the player: 0 always draws the player over the flash, 1 never does.
+                foreach ((string chance, bool over) in new[] { ("0", true), ("1", false) }) {
+                    Host.PlayRoom(Room($"needed=\"true\" chanceOfFlashOverPlayer=\"{chance}\""));
+                    output = Host.Output(() => Host.Step(20));
+                    Assert.Contains($"player over {over}", output);
+                    Assert.DoesNotContain($"player over {!over}", output);
+                }
             } finally { ContortModule.Settings.LightningEffects = true; }
         }
 

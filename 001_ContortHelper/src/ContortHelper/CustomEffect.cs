@@ -29,7 +29,7 @@ namespace ContortHelper {
             Draw.SpriteBatch.End();
             Engine.Instance.GraphicsDevice.SetRenderTarget(source);
             Engine.Instance.GraphicsDevice.Clear(Color.Transparent);
-            Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone, Effect);
+            Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
             Draw.SpriteBatch.Draw(GameplayBuffers.TempA, Vector2.Zero, Color.White);
             Draw.SpriteBatch.End();
         }

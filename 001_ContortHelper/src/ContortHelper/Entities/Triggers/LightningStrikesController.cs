@@ -113,7 +113,7 @@ namespace ContortHelper
                 if (Calc.Chance(Calc.Random, chanceOfUsingFlash))
                     level.Flash(Calc.Choose(Calc.Random, flashColors) *
                                 Calc.Range(Calc.Random, flashColorAlpha.X, flashColorAlpha.Y),
-                            Calc.Chance(Calc.Random, chanceOfFlashOverPlayer));
+                            !Calc.Chance(Calc.Random, chanceOfFlashOverPlayer));
 
                 // This part spawns in all the lightning strikes
                 int bounds = (int) Calc.Range(Calc.Random, amount.X, amount.Y);
