@@ -28,19 +28,6 @@ namespace Tests {
             return path;
         }
 
-        private static Color[] Pixels() {
-            var target = GameplayBuffers.Gameplay.Target;
-            Color[] data = new Color[target.Width * target.Height];
-            target.GetData(data);
-            return data;
-        }
-
-        /// <summary>The gameplay buffer's pixel at a point of the world, through the level's camera.</summary>
-        private static Color PixelAt(Color[] pixels, Vector2 world) {
-            Vector2 p = world - Host.Level.Camera.Position;
-            return pixels[(int) p.Y * 320 + (int) p.X];
-        }
-
         private static T Field<T>(object o, string name) =>
             (T) o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
 
@@ -61,10 +48,10 @@ namespace Tests {
                 Host.PlayRoom("", Trigger("CustomEffectTrigger", $"effect=\"{path}\""));
                 Host.Step(3);
                 Assert.NotNull(Assert.Single(EffectsManager.Effects).Effect);
-                Color[] with = Pixels();
+                Color[] with = Host.Pixels();
                 EffectsManager.SafeClear();
                 Host.Step(1);
-                Color[] without = Pixels();
+                Color[] without = Host.Pixels();
                 Assert.NotEqual(without, with);
                 for (int y = 0; y < 178; y++)
                     for (int x = 0; x < 317; x++)
@@ -106,10 +93,10 @@ namespace Tests {
                 Assert.Contains("[ContortHelper] No effect path given", output);
                 Host.Step(3);
                 Assert.Equal(2, EffectsManager.Effects.Count(e => e.Effect == null));
-                Color[] with = Pixels();
+                Color[] with = Host.Pixels();
                 EffectsManager.SafeClear();
                 Host.Step(1);
-                Assert.Equal(Pixels(), with);
+                Assert.Equal(Host.Pixels(), with);
             } finally { EffectsManager.SafeClear(); }
         }
 
@@ -136,10 +123,10 @@ namespace Tests {
                 Host.PlayRoom("", Trigger("CustomEffectTrigger", $"effect=\"{path}\""));
                 Host.Step(3);
                 Assert.Single(EffectsManager.Effects);
-                Color[] with = Pixels();
+                Color[] with = Host.Pixels();
                 EffectsManager.SafeClear();
                 Host.Step(1);
-                Assert.Equal(Pixels(), with);
+                Assert.Equal(Host.Pixels(), with);
             } finally {
                 Settings.Instance.DisableFlashes = Settings.Instance.DisableScreenShake = false;
                 ContortModule.Settings.CustomEffects = true;
@@ -160,7 +147,7 @@ namespace Tests {
             var strikes = Host.Level.Entities.OfType<BetterLightningStrike>().ToArray();
             Assert.Equal(4, strikes.Length);
             Assert.All(strikes, s => Assert.Contains(s.Position, new[] { new Vector2(100, 20), new Vector2(220, 20) }));
-            Assert.Contains(Pixels(), p => p.G > 200 && p.R < 60 && p.B < 60);
+            Assert.Contains(Host.Pixels(), p => p.G > 200 && p.R < 60 && p.B < 60);
             Host.Step(90);
             Assert.Equal(0, Host.Count<BetterLightningStrike>());
         }
@@ -296,9 +283,9 @@ namespace Tests {
             Host.Step(2);
             var lights = Host.Level.Entities.OfType<LightSource>().ToArray();
             Assert.Equal(3, lights.Length);
-            Color[] pixels = Pixels();
+            Color[] pixels = Host.Pixels();
             Assert.All(lights, l => {
-                Color p = PixelAt(pixels, l.Position);
+                Color p = Host.PixelAt(pixels, l.Position);
                 Assert.True(p.B > 40 && p.R == 0 && p.G == 0, p.ToString());
             });
         }

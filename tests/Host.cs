@@ -56,6 +56,19 @@ namespace Tests {
         public static T Get<T>() where T : Entity => Level.Tracker.GetEntity<T>();
         public static int Count<T>() where T : Entity => Level.Entities.Count(e => e is T);
 
+        public static Color[] Pixels() {
+            var target = GameplayBuffers.Gameplay.Target;
+            Color[] data = new Color[target.Width * target.Height];
+            target.GetData(data);
+            return data;
+        }
+
+        /// <summary>The gameplay buffer's pixel at a point of the world, through the level's camera.</summary>
+        public static Color PixelAt(Color[] pixels, Vector2 world) {
+            Vector2 p = world - Level.Camera.Position;
+            return pixels[(int) p.Y * 320 + (int) p.X];
+        }
+
         /// <summary>What the host printed while the action ran.</summary>
         public static string Output(Action action) {
             TextWriter old = Console.Out;

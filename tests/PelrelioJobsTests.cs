@@ -70,12 +70,18 @@ namespace Tests {
 
         private const string Dejank = "<pelrelio.dejankwallbounce id=\"2\" x=\"0\" y=\"0\" width=\"100\" height=\"184\" amount=\"1\"/>";
 
-        [Fact]
-        public void DejankWallbounceRaisesTheDashAttackTimeOfAnUpwardDash() {
-            Host.PlayRoom("", Dejank);
+        [Theory]
+        [InlineData(true, "jump_superwall", -170f)]
+        [InlineData(false, "jump_wall_left", -130f)]
+        public void AnUpDashBesideAWallWallbouncesLateOnlyInsideDejankWallbounce(bool inside, string sound, float speedX) {
+            Host.PlayRoom("<solid id=\"3\" x=\"44\" y=\"0\" width=\"16\" height=\"160\"/>", inside ? Dejank : "");
             Host.Step(2);
             Host.Step(4, Keys.Up, Keys.X);
-            Assert.True(Private<float>(Host.Player, "dashAttackTimer") > 0.9f);
+            Host.Step(20);
+            Assert.False(Host.Player.OnGround());
+            string output = Host.Output(() => Host.Step(1, Keys.C));
+            Assert.Contains($"audio: event:/char/madeline/{sound}", output);
+            Assert.Equal(speedX, Host.Player.Speed.X);
         }
 
         [Fact]

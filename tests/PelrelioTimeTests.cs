@@ -62,6 +62,9 @@ namespace Tests {
         public void TimeStop_GreenHoldsThePlayerUntilTheBinding_ThenTheSpinnerStops() {
             Host.PlayRoom(Spinner, Grab("green"));
             (float player, float spinner) before = Moved(20);
+            // The frozen player is drawn over the time stop's layered render.
+            Assert.True(TimeController.instance.active);
+            Assert.Equal(Color.Red, Host.PixelAt(Host.Pixels(), Host.Player.Center));
             Host.Step(1, Keys.Right, TimeStop);
             (float player, float spinner) after = Moved(20);
             Assert.Equal(0f, before.player);

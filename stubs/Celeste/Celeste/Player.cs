@@ -169,9 +169,10 @@ namespace Celeste {
             if (Input.Jump.Pressed && jumpGraceTimer > 0f) {
                 Input.Jump.ConsumePress();
                 if (Ducking) SuperJump(); else Jump();
-            } else if (Input.Jump.Pressed && CollideCheck<Solid>(Position + Vector2.UnitX * 3f * -(int) Facing)) {
+            } else if (Input.Jump.Pressed && (CollideCheck<Solid>(Position + Vector2.UnitX * 3f) || CollideCheck<Solid>(Position - Vector2.UnitX * 3f))) {
                 Input.Jump.ConsumePress();
-                WallJump((int) Facing);
+                int dir = CollideCheck<Solid>(Position + Vector2.UnitX * 3f) ? -1 : 1;
+                if (DashAttacking && Math.Abs(DashDir.X) <= 0.2f && DashDir.Y <= -0.75f) SuperWallJump(dir); else WallJump(dir);
             }
             return StNormal;
         }

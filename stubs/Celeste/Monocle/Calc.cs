@@ -51,9 +51,10 @@ namespace Monocle {
         public static Color HexToColor(string hex) {
             hex = hex.Trim().TrimStart('#');
             if (hex.Length < 6) return Color.White;
-            int r = int.Parse(hex.Substring(0, 2), NumberStyles.HexNumber);
-            int g = int.Parse(hex.Substring(2, 2), NumberStyles.HexNumber);
-            int b = int.Parse(hex.Substring(4, 2), NumberStyles.HexNumber);
+            int Digit(int i) => Uri.IsHexDigit(hex[i]) ? Uri.FromHex(hex[i]) : 0;
+            int r = Digit(0) * 16 + Digit(1);
+            int g = Digit(2) * 16 + Digit(3);
+            int b = Digit(4) * 16 + Digit(5);
             int a = hex.Length >= 8 ? int.Parse(hex.Substring(6, 2), NumberStyles.HexNumber) : 255;
             return new Color(r, g, b, a);
         }

@@ -82,7 +82,7 @@ namespace Celeste.Mod.Pelrelio
             }
             gameplayRenderer ??= new TimeGameplayRenderer();
             gameplayRenderer.Camera.Position = ((Level)scene).Camera.Position;
-            foreach (int layer in new[] { 0, 2, 3 })
+            foreach (int layer in new[] { 0, 2, 3, 10 })
             {
                 instance.renderLayer = layer;
                 gameplayRenderer.Render(scene);
