@@ -113,17 +113,13 @@ namespace Tests {
         [InlineData(true)]
         [InlineData(false)]
         public void TeleportRemembersDashesAndFacingAcrossTheLoadWhenAsked(bool remember) {
-            PlayTeleport($"rememberDashes=\"{remember}\" rememberFacing=\"{remember}\"");
-            Player player = Host.Player;
-            (player.Dashes, player.Facing) = (2, Facings.Left);
-            Everest.Events.Level.LoadLevelHandler reset = (_, _, _) => (player.Dashes, player.Facing) = (1, Facings.Right);
-            Everest.Events.Level.OnLoadLevel += reset;
-            try {
-                Assert.True(StepUntil(() => Host.Level.Session.Level == "b", 30));
-            } finally {
-                Everest.Events.Level.OnLoadLevel -= reset;
-            }
-            Assert.Equal(remember ? (2, Facings.Left) : (1, Facings.Right), (player.Dashes, player.Facing));
+            // The trigger is above the spawn: the player dashes up and left into it and is teleported in the air.
+            Host.Play(Room("a", 0, "", "<ContortHelper.TeleportationTrigger id=\"3\" x=\"0\" y=\"100\" width=\"80\" height=\"30\" roomName=\"b\" " +
+                                       $"targetTag=\"t\" rememberDashes=\"{remember}\" rememberFacing=\"{remember}\"/>") +
+                      Room("b", 400, "<ContortHelper.TeleportationTarget id=\"4\" x=\"200\" y=\"140\" targetTag=\"t\"/>"));
+            Host.Step(2);
+            Assert.True(StepUntil(() => Host.Level.Session.Level == "b", 30, Keys.Up, Keys.Left, Keys.X));
+            Assert.Equal(remember ? (0, Facings.Left) : (1, Facings.Right), (Host.Player.Dashes, Host.Player.Facing));
         }
 
         [Fact]
@@ -140,6 +136,7 @@ namespace Tests {
         [InlineData(false, false, true)]
         [InlineData(true, true, false)]
         public void TeleportEffectsFollowTheirSettingAndNoEffects(bool flashSetting, bool noEffects, bool shake) {
+            Host.Start();
             try {
                 ContortModule.Settings.FlashEffects = flashSetting;
                 PlayTeleport($"useFlash=\"true\" screenShake=\"0.2\" noEffects=\"{noEffects}\"");
@@ -189,7 +186,7 @@ namespace Tests {
         [InlineData("PatchedCameraOffsetTrigger", "cameraX=\"1\" cameraY=\"-1\"")]
         [InlineData("PatchedCameraTargetTrigger", "lerpStrength=\"1\"")]
         [InlineData("PatchedCameraAdvanceTargetTrigger", "lerpStrengthX=\"1\" lerpStrengthY=\"1\"")]
-        [InlineData("PatchedSmoothCameraOffsetTrigger", "offsetFromX=\"1\" offsetToX=\"1\"")]
+        [InlineData("PatchedSmoothCameraOffsetTrigger", "offsetXFrom=\"1\" offsetXTo=\"1\"")]
         public void PatchedCameraTriggerActsForALivePlayerAndNotForADeadOne(string name, string attributes) {
             Host.PlayRoom("", AtSpawn("ContortHelper." + name, attributes));
             Host.Step(2);

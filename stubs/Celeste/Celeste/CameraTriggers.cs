@@ -76,7 +76,7 @@ namespace Celeste {
         }
     }
 
-    /// <summary>While the player is inside, sets the level's camera offset between offsetFrom and offsetTo (X/Y, in tiles
+    /// <summary>While the player is inside, sets the level's camera offset between offsetXFrom/offsetYFrom and offsetXTo/offsetYTo (in tiles
     /// as the offset trigger's) by the player's place along positionMode.</summary>
     [CustomEntity("smoothCameraOffsetTrigger")]
     public class SmoothCameraOffsetTrigger : Trigger {
@@ -84,8 +84,8 @@ namespace Celeste {
         public PositionModes PositionMode;
 
         public SmoothCameraOffsetTrigger(EntityData data, Vector2 offset) : base(data, offset) {
-            OffsetFrom = new Vector2(data.Float("offsetFromX") * 48f, data.Float("offsetFromY") * 32f);
-            OffsetTo = new Vector2(data.Float("offsetToX") * 48f, data.Float("offsetToY") * 32f);
+            OffsetFrom = new Vector2(data.Float("offsetXFrom") * 48f, data.Float("offsetYFrom") * 32f);
+            OffsetTo = new Vector2(data.Float("offsetXTo") * 48f, data.Float("offsetYTo") * 32f);
             PositionMode = data.Enum("positionMode", PositionModes.NoEffect);
         }
 

@@ -85,6 +85,13 @@ namespace Celeste {
             Add(StateMachine);
         }
 
+        /// <summary>Enters the level as a player entering the room: dashes refilled, facing right.</summary>
+        public override void Added(Scene scene) {
+            base.Added(scene);
+            RefillDash();
+            Facing = Facings.Right;
+        }
+
         public bool InControl => StateMachine.State is StNormal or StClimb or StDash or StSwim or StBoost or StRedDash or StLaunch or StStarFly;
         public bool DashAttacking => dashAttackTimer > 0f;
         public bool CanDash => Input.DashPressed && Dashes > 0;

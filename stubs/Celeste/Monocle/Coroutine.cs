@@ -26,20 +26,18 @@ namespace Monocle {
                 waitTimer -= UseRawDeltaTime ? Engine.RawDeltaTime : Engine.DeltaTime;
                 return;
             }
-            while (enumerators.Count > 0) {
+            if (enumerators.Count > 0) {
                 IEnumerator now = enumerators.Peek();
                 if (now.MoveNext()) {
                     switch (now.Current) {
                         case int i: waitTimer = i; break;
                         case float f: waitTimer = f; break;
-                        case IEnumerator nested:
-                            enumerators.Push(nested);
-                            continue;
+                        case IEnumerator nested: enumerators.Push(nested); break;
                     }
                     return;
                 }
                 enumerators.Pop();
-                if (enumerators.Count == 0) break;
+                if (enumerators.Count > 0) return;
             }
             Finished = true;
             Active = false;
