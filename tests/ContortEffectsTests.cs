@@ -220,7 +220,7 @@ namespace Tests {
             Assert.Equal(new[] { Host.Player.Center }, At(-4));
 
             Host.PlayRoom("<ContortHelper.ConfettiSpawnZoneController id=\"2\" x=\"0\" y=\"0\" delaySpawnMinimum=\"0.05\" delaySpawnMaximum=\"0.05\"/>");
-            Host.Step(30);
+            Host.Step(60);
             Vector2[] room = Host.Level.Entities.OfType<BetterConfettiRenderer>().Select(c => c.Position).ToArray();
             Assert.All(room, p => Assert.True(p.X >= 0 && p.X <= 320 && p.Y >= 0 && p.Y <= 184));
             Assert.True(room.Max(p => p.X) - room.Min(p => p.X) > 100 && room.Max(p => p.Y) - room.Min(p => p.Y) > 50);
