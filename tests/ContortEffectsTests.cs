@@ -31,6 +31,13 @@ namespace Tests {
         private static T Field<T>(object o, string name) =>
             (T) o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
 
+        /// <summary>A random source that fails the run once it is asked for more numbers than it should be.</summary>
+        private class BoundedRandom : Random {
+            private int left;
+            public BoundedRandom(int left) => this.left = left;
+            protected override double Sample() => --left >= 0 ? base.Sample() : throw new InvalidOperationException("a routine never yields");
+        }
+
         private static VertexLight Vertex(LightSource light) => Field<VertexLight>(light, "Vertex");
         private static BloomPoint Bloom(LightSource light) => Field<BloomPoint>(light, "Bloom");
 
@@ -158,6 +165,7 @@ namespace Tests {
                 $"<ContortHelper.LightningStrikesController id=\"2\" x=\"0\" y=\"0\" secondsToTry=\"0.1\" chanceOfOccuring=\"1\" amountX=\"2\" amountY=\"2\" {needed}/>";
             string Strike(string needed) => Trigger("SpecificLightningStrikeTrigger", $"lightningColors=\"ffffff\" {needed}", "<node x=\"100\" y=\"20\"/>");
             Host.Start();
+            Random random = Calc.Random;
             try {
                 ContortModule.Settings.LightningEffects = false;
                 Host.PlayRoom(Room(""), Strike(""));
@@ -178,7 +186,16 @@ namespace Tests {
                     Assert.Contains($"player over {over}", output);
                     Assert.DoesNotContain($"player over {!over}", output);
                 }
-            } finally { ContortModule.Settings.LightningEffects = true; }
+
+                // secondsToTry 0 tries once a frame: a routine that never yields would hang the game.
+                Calc.Random = new BoundedRandom(5000);
+                Host.PlayRoom("<ContortHelper.LightningStrikesController id=\"2\" x=\"0\" y=\"0\" secondsToTry=\"0\" chanceOfOccuring=\"1\" amountX=\"1\" amountY=\"1\" needed=\"true\"/>");
+                output = Host.Output(() => Host.Step(10));
+                Assert.Equal(9, output.Split("shake:").Length - 1);
+            } finally {
+                ContortModule.Settings.LightningEffects = true;
+                Calc.Random = random;
+            }
         }
 
         // ---- C4 confetti ----

@@ -97,6 +97,12 @@ namespace Tests {
             Assert.Equal(("b", 604f, new Vector2(604f, 144f)), (Host.Level.Session.Level, Host.Player.X, Host.Level.Session.RespawnPoint.Value));
             Assert.Equal((0, 1), (Host.Count<TeleportationTrigger>(), Host.Count<TeleportationTarget>()));
             foreach (string effect in new[] { "flash:", "shake: 0.2", "music: m", "ambience: amb", "audio: end", "rumble:" }) Assert.Contains(effect, output);
+
+            // A trigger with no target tag goes to the room's spawn, whatever targets stand there.
+            Host.Play(Room("a", 0, "", AtSpawn("ContortHelper.TeleportationTrigger", "roomName=\"b\"")) +
+                      Room("b", 400, "<ContortHelper.TeleportationTarget id=\"4\" x=\"200\" y=\"140\" targetTag=\"t\"/>"));
+            Assert.True(StepUntil(() => Host.Level.Session.Level == "b", 30));
+            Assert.Equal(new Vector2(440f, 160f), Host.Player.Position);
         }
 
         [Fact]
@@ -107,6 +113,13 @@ namespace Tests {
             Assert.True(StepUntil(() => Host.Player.X == 204f, 30));
             Assert.Equal(("a", new Vector2(204f, 110f), new Vector2(123f, -50f), new Vector2(254f, 144f)),
                 (Host.Level.Session.Level, Host.Player.Position, Host.Player.Speed, Host.Level.Session.RespawnPoint.Value));
+
+            // With the camera's change off, the camera stays where it was, in a room away from the map's origin too.
+            Host.Play(Room("a", 400, "", "<ContortHelper.TeleportationTrigger id=\"3\" x=\"16\" y=\"120\" width=\"64\" height=\"48\" " +
+                                         "changeCameraX=\"false\" changeCameraY=\"false\"><node x=\"200\" y=\"100\"/></ContortHelper.TeleportationTrigger>"));
+            Vector2 camera = Host.Level.Camera.Position;
+            Assert.True(StepUntil(() => Host.Player.X == 604f, 30));
+            Assert.Equal(camera, Host.Level.Camera.Position);
         }
 
         [Theory]
@@ -159,6 +172,19 @@ namespace Tests {
             Host.Level.Session.Level = "b";
             Host.Step(3);
             Assert.InRange(Host.Level.HiresSnow.Alpha, 0.01f, 0.79f);
+            Host.Step(20);
+            Assert.Null(Host.Level.HiresSnow);
+
+            // Without a player (dead, or not back yet) the snow comes at once, and goes only once the player is back.
+            Player player = Host.Player;
+            Host.Level.Remove(player);
+            Host.Level.Session.Level = "a";
+            Host.Step(3);
+            Assert.Equal(0.8f, Host.Level.HiresSnow.Alpha);
+            Host.Level.Session.Level = "b";
+            Host.Step(20);
+            Assert.Equal(0.8f, Host.Level.HiresSnow.Alpha);
+            Host.Level.Add(player);
             Host.Step(20);
             Assert.Null(Host.Level.HiresSnow);
         }

@@ -40,7 +40,8 @@ namespace ContortHelper {
             base.Update(scene);
 
             Level l = (Level) scene;
-            if (IsVisible(l) && !active) {
+            Player player = scene.Tracker.GetEntity<Player>();
+            if (IsVisible(l) && !active && player != null) {
                 if (l.HiresSnow == null)
                     if (move)
                         scene.Add(l.HiresSnow = new BetterHiresSnow(particle, overlay, amount, 0f));
@@ -58,9 +59,9 @@ namespace ContortHelper {
                     snow.Direction = Vector2.Lerp(Vector2.Zero, direction, t2.Eased);
                     self["overlayAlpha"] = Calc.LerpClamp((float) self["overlayAlpha"], overlayAlpha, t2.Eased);
                 };
-                scene.Tracker.GetEntity<Player>().Add(t);
+                player.Add(t);
                 active = true;
-            } else if (!IsVisible(l) && active) {
+            } else if (!IsVisible(l) && active && player != null) {
                 HiresSnow snow = l.HiresSnow;
                 DynData<HiresSnow> self = new DynData<HiresSnow>(snow);
                 if (snow == null) {
@@ -73,10 +74,10 @@ namespace ContortHelper {
                     snow.Alpha = Calc.LerpClamp(snow.Alpha, 0, t2.Eased);
                     snow.ParticleAlpha = Calc.LerpClamp(snow.ParticleAlpha, 0, t2.Eased);
                     snow.Direction = Vector2.Lerp(snow.Direction, Vector2.Zero, t2.Eased);
-                    self["overlayAlpha"] = Calc.LerpClamp(overlayAlpha, (float) self["overlayAlpha"], t2.Eased);
+                    self["overlayAlpha"] = Calc.LerpClamp((float) self["overlayAlpha"], 0, t2.Eased);
                 };
                 t.OnComplete = t2 => l.HiresSnow = null;
-                scene.Tracker.GetEntity<Player>().Add(t);
+                player.Add(t);
                 active = false;
             }
 

@@ -73,7 +73,7 @@ namespace ContortHelper {
                 hiresSnow.Alpha = Calc.LerpClamp(alpha, 0, t2.Eased);
                 hiresSnow.ParticleAlpha = Calc.LerpClamp(particleAlpha, 0, t2.Eased);
                 hiresSnow.Direction = Vector2.Lerp(direction, Vector2.Zero, t2.Eased);
-                self["overlayAlpha"] = Calc.LerpClamp(overlayAlpha, (float) self["overlayAlpha"], t2.Eased);
+                self["overlayAlpha"] = Calc.LerpClamp(overlayAlpha, 0, t2.Eased);
             };
             t.OnComplete = t2 => ((Level) Scene).HiresSnow = null;
             Add(t);

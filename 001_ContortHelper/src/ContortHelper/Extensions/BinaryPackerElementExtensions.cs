@@ -46,7 +46,7 @@ namespace ContortHelper {
             string paths = element.Attr(key, null);
             return string.IsNullOrWhiteSpace(paths)
                 ? defaultValue.Select(item => atlas[item])
-                : paths.Split(',').Select(item => atlas[item]);
+                : paths.Split(',').Select(item => atlas[item.Trim()]);
         }
 
         public static IEnumerable<T> AttrEnumerable<T>(

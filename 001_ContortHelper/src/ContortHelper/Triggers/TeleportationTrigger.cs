@@ -407,7 +407,7 @@ namespace ContortHelper {
                                 player.Bounce((float) bounds.Bottom);
                                 break;
                             default: {
-                                if (player != null && !player.Dead && player.Bottom < (float) bounds.Bottom)
+                                if (player != null && !player.Dead && player.Bottom > (float) bounds.Bottom)
                                     player.Die(Vector2.Zero);
                                 break;
                             }
@@ -555,11 +555,11 @@ namespace ContortHelper {
                         player.Dashes = dashes;
                         break;
                 }
-                level.Camera.Position += data.Position;
+                level.Camera.Position += new Vector2(this.changeCameraX ? data.Position.X : 0.0f, this.changeCameraY ? data.Position.Y : 0.0f);
                 List<Entity> entities = level.Tracker.GetEntities<TeleportationTarget>();
                 TeleportationTarget teleportationTarget = entities.OfType<TeleportationTarget>()
                     .FirstOrDefault(t =>
-                        this.targetTag.Equals(t.TargetTag, StringComparison.OrdinalIgnoreCase));
+                        String.Equals(this.targetTag, t.TargetTag, StringComparison.OrdinalIgnoreCase));
                 switch (this.toTeleportTo) {
                     case not null:
                         level.Session.RespawnPoint = this.toSpawnTo ?? (this.spawnPointIsNearestSpawn ? level.Session.LevelData.Spawns.ClosestTo(player.Position) : this.toTeleportTo);

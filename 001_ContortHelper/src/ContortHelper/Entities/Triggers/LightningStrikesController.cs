@@ -102,7 +102,7 @@ namespace ContortHelper
             {
                 // This part waits for the required settings
                 while (!ContortSettings.CanContinue(ContortModule.Settings.LightningEffects, needed)) yield return null;
-                if (secondsToTry != 0f) yield return secondsToTry;
+                yield return secondsToTry;
                 if (!Calc.Chance(Calc.Random, chanceOfOccuring)) continue;
 
                 if (audioEvents.Length != 0 && Calc.Chance(Calc.Random, chanceOfPlayingAudio))
