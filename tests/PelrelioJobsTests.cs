@@ -26,14 +26,16 @@ namespace Tests {
 
         // ---- P3 boost cap ----
 
-        [Fact]
-        public void BoostCapKeepsLiftBeyondVanillaUpToTheTriggersCaps() {
-            Host.PlayRoom("", CapTrigger);
+        [Theory]
+        [InlineData(350f, 200f, 400f, -300f, 350f, -305f)]
+        [InlineData(50f, 20f, 150f, -100f, 50f, -125f)]
+        public void BoostCapKeepsLiftBeyondVanillaUpToTheTriggersCaps(float xCap, float yCap, float liftX, float liftY, float x, float y) {
+            Host.PlayRoom("", CapTrigger.Replace("350", xCap.ToString()).Replace("200", yCap.ToString()));
             Host.Step(2);
-            Floor.Speed = new Vector2(400f, -300f);
+            Floor.Speed = new Vector2(liftX, liftY);
             Host.Step(2);
             Host.Step(1, Keys.C);
-            Assert.Equal(new Vector2(350f, -305f), Host.Player.Speed);
+            Assert.Equal(new Vector2(x, y), Host.Player.Speed);
         }
 
         [Fact]

@@ -118,7 +118,7 @@ namespace Celeste.Mod.Pelrelio
             // fake particles
             if (spinnerType == SpinnerType.Star) 
             {
-                if (Moving && modTS > 0f && OnInterval(0.03f)) SceneAs<Level>().ParticlesBG.Emit(StarTrackSpinner.P_Trail[colorID], 1, Position, Vector2.One * 3f);
+                if (Moving && modTS > 0f && OnInterval(0.03f, modTS)) SceneAs<Level>().ParticlesBG.Emit(StarTrackSpinner.P_Trail[colorID], 1, Position, Vector2.One * 3f);
                 
                 while (timeElapsed <= 0f) timeElapsed += 2.4f;
                 colorID = (int)((timeElapsed / 0.8f) + startingColorID) % 3;
@@ -143,8 +143,8 @@ namespace Celeste.Mod.Pelrelio
         }
 
 
-        bool OnInterval(float interval) {
-            return (int)((this.timeElapsed - Engine.DeltaTime) / interval) < (int)(this.timeElapsed / interval);
+        bool OnInterval(float interval, float step) {
+            return (int)((this.timeElapsed - step) / interval) < (int)(this.timeElapsed / interval);
         }
 
     }

@@ -120,12 +120,12 @@ namespace Celeste.Mod.Pelrelio
             var y = speed.Y;
                 if (x > vanillaXCap || x > PelrelioModule.Session.xCap)
                 {
-                    x = Math.Min(PelrelioModule.Session.xCap , x) - vanillaXCap;
+                    x = Math.Min(PelrelioModule.Session.xCap , x) - Math.Min(vanillaXCap, x);
                 }
                 else { x = 0f; }
                 if (y < vanillaYCap || y < PelrelioModule.Session.yCap)
                 {
-                    y = Math.Max(PelrelioModule.Session.yCap , y) - vanillaYCap;
+                    y = Math.Max(PelrelioModule.Session.yCap , y) - Math.Max(vanillaYCap, y);
                 }
                 else { y = 0f; }
                 return new Vector2(Math.Sign(speed.X) * x, y);
@@ -143,9 +143,9 @@ namespace Celeste.Mod.Pelrelio
         public BoostCapTrigger(EntityData data, Vector2 offset)
             : base(data, offset)
         {
-            float.TryParse(data.Attr("horizontalCap", ""), out xCap);
+            xCap = data.Float("horizontalCap", xCap);
             xCap = Math.Abs(xCap);
-            float.TryParse(data.Attr("verticalCap", ""), out yCap);
+            yCap = data.Float("verticalCap", yCap);
             yCap = -1f * Math.Abs(yCap);
         }
 
