@@ -37,19 +37,19 @@ class BananaWipe : ScreenWipe
         Engine.Graphics.GraphicsDevice.Clear(WipeIn ? Color.White : Color.Black);
         if (Percent > 0.8f)
         {
-            float num = Calc.Map(Percent, 0.8f, 1f, 0f, 1f);
-            float width = num * 1922f;
+            float fill = Calc.Map(Percent, 0.8f, 1f, 0f, 1f);
+            float width = fill * 1922f;
             Draw.SpriteBatch.Begin();
             Draw.Rect(960f - width * 0.5f, -1f, width, 1082f, this.WipeIn ? Color.Black : Color.White);
             Draw.SpriteBatch.End();
         }
-        int num2 = 0;
+        int vertexIndex = 0;
         for (int i = 0; i < this.bunches.Length; i++)
         {
-            float num3 = this.bunches[i].Scale * 800f * Ease.CubeIn(Percent);
+            float scale = this.bunches[i].Scale * 800f * Ease.CubeIn(Percent);
             BananaBunch bananaBunch = this.bunches[i];
-            DrawBunch(ref num2, bananaBunch, Matrix.CreateScale(bananaBunch.XScale, 1f, 1f) * 
-                Matrix.CreateRotationZ(bananaBunch.Rotation) * Matrix.CreateScale(num3) * Matrix.CreateTranslation(bananaBunch.X, bananaBunch.Y, 0f));
+            DrawBunch(ref vertexIndex, bananaBunch, Matrix.CreateScale(bananaBunch.XScale, 1f, 1f) * 
+                Matrix.CreateRotationZ(bananaBunch.Rotation) * Matrix.CreateScale(scale) * Matrix.CreateTranslation(bananaBunch.X, bananaBunch.Y, 0f));
         }
         GFX.DrawVertices<VertexPositionColor>(Matrix.Identity, this.vert, this.vert.Length, null, null);
     }

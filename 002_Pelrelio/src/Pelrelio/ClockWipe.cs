@@ -20,103 +20,102 @@ namespace Celeste.Mod.Pelrelio
 
         public override void Render(Scene scene)
         {
-            float num = this.WipeIn ? (1f - this.Percent) : this.Percent;
-            float num2 = 960f / 2;
-            Vector3 value = new Vector3(-10f, -10f, 0f);
-            float num3 = 1f + 2f * Ease.CubeIn(1f - num);
+            float progress = this.WipeIn ? (1f - this.Percent) : this.Percent;
+            float radius = 960f / 2;
+            Vector3 offscreen = new Vector3(-10f, -10f, 0f);
+            float scale = 1f + 2f * Ease.CubeIn(1f - progress);
             Vector2 face = new Vector2(960f, 540f);
-            Vector3 value2 = new Vector3(face, 0f);
-            Vector2[] array = new Vector2[] { 
+            Vector2[] tickCorners = new Vector2[] { 
                 new Vector2(-12f, 300f), 
                 new Vector2(12f, 300f),
                 new Vector2(-12f, 430f),
                 new Vector2(12f, 430f)
             };
-            Matrix matrix = Matrix.CreateRotationZ(0.5235988f);
-            float num4 = -1.5707964f + 6.2831855f * num;
-            Vector2 vector = Calc.AngleToVector(num4, 1115f) + face;
-            int num5 = 0;
-            if (num4 < -0.51580906f)
+            Matrix tickRotation = Matrix.CreateRotationZ(0.5235988f);
+            float angle = -MathHelper.PiOver2 + MathHelper.TwoPi * progress;
+            Vector2 handEnd = Calc.AngleToVector(angle, 1115f) + face;
+            int index = 0;
+            if (angle < -0.51580906f)
             {
-                this.vert[num5++].Position = new Vector3(vector, 0f);
-                this.vert[num5++].Position = new Vector3(face, 0f);
-                this.vert[num5++].Position = new Vector3(960f, 0f - ClockWipe.wipeBuffer/ 2, 0f);
+                this.vert[index++].Position = new Vector3(handEnd, 0f);
+                this.vert[index++].Position = new Vector3(face, 0f);
+                this.vert[index++].Position = new Vector3(960f, 0f - ClockWipe.wipeBuffer/ 2, 0f);
             }
-            else if (num4 < 0.51580906f)
+            else if (angle < 0.51580906f)
             {
-                this.vert[num5++].Position = new Vector3(vector, 0f);
-                this.vert[num5++].Position = new Vector3(face, 0f);
-                this.vert[num5++].Position = new Vector3(1930f, 0f - ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(handEnd, 0f);
+                this.vert[index++].Position = new Vector3(face, 0f);
+                this.vert[index++].Position = new Vector3(1930f, 0f - ClockWipe.wipeBuffer / 2, 0f);
             }
-            else if (num4 < 2.6257834f)
+            else if (angle < 2.6257834f)
             {
-                this.vert[num5++].Position = new Vector3(vector, 0f);
-                this.vert[num5++].Position = new Vector3(face, 0f);
-                this.vert[num5++].Position = new Vector3(1930f, 1080f + ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(handEnd, 0f);
+                this.vert[index++].Position = new Vector3(face, 0f);
+                this.vert[index++].Position = new Vector3(1930f, 1080f + ClockWipe.wipeBuffer / 2, 0f);
             }
-            else if (num4 < 3.6574018f)
+            else if (angle < 3.6574018f)
             {
-                this.vert[num5++].Position = new Vector3(vector, 0f);
-                this.vert[num5++].Position = new Vector3(face, 0f);
-                this.vert[num5++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 1080f + ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(handEnd, 0f);
+                this.vert[index++].Position = new Vector3(face, 0f);
+                this.vert[index++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 1080f + ClockWipe.wipeBuffer / 2, 0f);
             }
             else
             {
-                this.vert[num5++].Position = new Vector3(vector, 0f);
-                this.vert[num5++].Position = new Vector3(face, 0f);
-                this.vert[num5++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 0f-ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(handEnd, 0f);
+                this.vert[index++].Position = new Vector3(face, 0f);
+                this.vert[index++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 0f-ClockWipe.wipeBuffer / 2, 0f);
             }
-            Vector2 vector2;
-            if (num4 > -0.51580906f)
+            Vector2 ringFrom;
+            if (angle > -0.51580906f)
             {
-                this.vert[num5++].Position = new Vector3(1930f, 0f - ClockWipe.wipeBuffer / 2, 0f);
-                this.vert[num5++].Position = new Vector3(face, 0f);
-                this.vert[num5++].Position = new Vector3(960f, 0f - ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(1930f, 0f - ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(face, 0f);
+                this.vert[index++].Position = new Vector3(960f, 0f - ClockWipe.wipeBuffer / 2, 0f);
             }
             else
             {
                 for (int i = 0; i < 3; i++)
                 {
-                    this.vert[num5++].Position = value;
+                    this.vert[index++].Position = offscreen;
                 }
             }
-            if (num4 > 0.51580906f)
+            if (angle > 0.51580906f)
             {
-                this.vert[num5++].Position = new Vector3(1930f, 0f - ClockWipe.wipeBuffer / 2, 0f);
-                this.vert[num5++].Position = new Vector3(face, 0f);
-                this.vert[num5++].Position = new Vector3(1930f, 1080f + ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(1930f, 0f - ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(face, 0f);
+                this.vert[index++].Position = new Vector3(1930f, 1080f + ClockWipe.wipeBuffer / 2, 0f);
             }
             else
             {
                 for (int j = 0; j < 3; j++)
                 {
-                    this.vert[num5++].Position = value;
+                    this.vert[index++].Position = offscreen;
                 }
             }
-            if (num4 > 2.6257834f)
+            if (angle > 2.6257834f)
             {
-                this.vert[num5++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 1080f + ClockWipe.wipeBuffer / 2, 0f);
-                this.vert[num5++].Position = new Vector3(face, 0f);
-                this.vert[num5++].Position = new Vector3(1930f, 1080f + ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 1080f + ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(face, 0f);
+                this.vert[index++].Position = new Vector3(1930f, 1080f + ClockWipe.wipeBuffer / 2, 0f);
             }
             else
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    this.vert[num5++].Position = value;
+                    this.vert[index++].Position = offscreen;
                 }
             }
-            if (num4 > 3.6574018f)
+            if (angle > 3.6574018f)
             {
-                this.vert[num5++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 1080f + ClockWipe.wipeBuffer / 2, 0f);
-                this.vert[num5++].Position = new Vector3(face, 0f);
-                this.vert[num5++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 0f - ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 1080f + ClockWipe.wipeBuffer / 2, 0f);
+                this.vert[index++].Position = new Vector3(face, 0f);
+                this.vert[index++].Position = new Vector3(0f - ClockWipe.wipeBuffer / 2, 0f - ClockWipe.wipeBuffer / 2, 0f);
             }
             else
             {
                 for (int l = 0; l < 3; l++)
                 {
-                    this.vert[num5++].Position = value;
+                    this.vert[index++].Position = offscreen;
                 }
             }
             if (this.WipeIn)
@@ -126,30 +125,30 @@ namespace Celeste.Mod.Pelrelio
                     this.vert[m].Position.X = 1920f - this.vert[m].Position.X;
                 }
             }
-            vector2 = new Vector2(num2 * num3, 0f);
+            ringFrom = new Vector2(radius * scale, 0f);
             for (int i2 = 0; i2 < ClockWipe.circleCount; i2+=6)
             {
-                Vector2 vector3 = Calc.AngleToVector((i2 + 6) / (float)ClockWipe.circleCount * 6.2831855f, num2 * num3);
-                this.vert[ClockWipe.sweepCount + i2].Position = new Vector3(vector2 * 3f + face, 0f);
-                this.vert[ClockWipe.sweepCount + i2 + 1].Position = new Vector3(vector2 + face, 0f);
-                this.vert[ClockWipe.sweepCount + i2 + 2].Position = new Vector3(vector3 + face, 0f);
-                this.vert[ClockWipe.sweepCount + i2 + 3].Position = new Vector3(vector2 * 3f + face, 0f);
-                this.vert[ClockWipe.sweepCount + i2 + 4].Position = new Vector3(vector3 * 3f + face, 0f);
-                this.vert[ClockWipe.sweepCount + i2 + 5].Position = new Vector3(vector3 + face, 0f);
-                vector2 = vector3;
+                Vector2 ringTo = Calc.AngleToVector((i2 + 6) / (float)ClockWipe.circleCount * MathHelper.TwoPi, radius * scale);
+                this.vert[ClockWipe.sweepCount + i2].Position = new Vector3(ringFrom * 3f + face, 0f);
+                this.vert[ClockWipe.sweepCount + i2 + 1].Position = new Vector3(ringFrom + face, 0f);
+                this.vert[ClockWipe.sweepCount + i2 + 2].Position = new Vector3(ringTo + face, 0f);
+                this.vert[ClockWipe.sweepCount + i2 + 3].Position = new Vector3(ringFrom * 3f + face, 0f);
+                this.vert[ClockWipe.sweepCount + i2 + 4].Position = new Vector3(ringTo * 3f + face, 0f);
+                this.vert[ClockWipe.sweepCount + i2 + 5].Position = new Vector3(ringTo + face, 0f);
+                ringFrom = ringTo;
             }
-            num5 += ClockWipe.circleCount;
+            index += ClockWipe.circleCount;
             for (int n = 0; n < 12; n++)
             {
-                this.vert[num5++].Position = new Vector3(array[0] * num3 + face, 0f);
-                this.vert[num5++].Position = new Vector3(array[1] * num3 + face, 0f);
-                this.vert[num5++].Position = new Vector3(array[2] * num3 + face, 0f);
-                this.vert[num5++].Position = new Vector3(array[1] * num3 + face, 0f);
-                this.vert[num5++].Position = new Vector3(array[2] * num3 + face, 0f);
-                this.vert[num5++].Position = new Vector3(array[3] * num3 + face, 0f);
+                this.vert[index++].Position = new Vector3(tickCorners[0] * scale + face, 0f);
+                this.vert[index++].Position = new Vector3(tickCorners[1] * scale + face, 0f);
+                this.vert[index++].Position = new Vector3(tickCorners[2] * scale + face, 0f);
+                this.vert[index++].Position = new Vector3(tickCorners[1] * scale + face, 0f);
+                this.vert[index++].Position = new Vector3(tickCorners[2] * scale + face, 0f);
+                this.vert[index++].Position = new Vector3(tickCorners[3] * scale + face, 0f);
                 for (int j2 = 0; j2 < 4; j2++)
                 {
-                    array[j2] = Vector2.Transform(array[j2], matrix);
+                    tickCorners[j2] = Vector2.Transform(tickCorners[j2], tickRotation);
                 }
             }
             ScreenWipe.DrawPrimitives(this.vert);

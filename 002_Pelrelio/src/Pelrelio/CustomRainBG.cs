@@ -46,12 +46,12 @@ class CustomRainBG : Backdrop
                 this.Position.Y += dist;
                 return;
             }
-            float num = dist;
-            while (num > 0f && !level.CollideCheck<Solid>(this.Position))
+            float remaining = dist;
+            while (remaining > 0f && !level.CollideCheck<Solid>(this.Position))
             {
-                float num2 = Math.Min(8f, num);
-                this.Position.Y += num2;
-                num -= num2;
+                float step = Math.Min(8f, remaining);
+                this.Position.Y += step;
+                remaining -= step;
             }
             if (level.CollideCheck<RainBlocker>(Position)) this.splashState = SplashState.done;
             Water firstHitWater;
@@ -74,12 +74,12 @@ class CustomRainBG : Backdrop
                 }
                 else this.splashState = SplashState.done;
             }
-            this.Position.Y += num;
+            this.Position.Y += remaining;
         }
 
         public override void Update()
         {
-            if (this.@remove) this.RemoveSelf();
+            if (this.remove) this.RemoveSelf();
             if (this.splashState == SplashState.normal && this.Scene is Level && ((Level)this.Scene).CollideCheck<Player>(this.Position))
             {
                 if (TimeController.instance != null && TimeController.instance.timeModified) this.splashState = SplashState.done;
@@ -109,9 +109,9 @@ class CustomRainBG : Backdrop
                 }
                 else
                 {
-                    float num = Math.Min(300f * timeSinceFreeze, 24f);
-                    Vector2 position = this.Position - Vector2.UnitY * (num * 0.5f);
-                    Draw.Pixel.DrawCentered(position, FGdropColor, new Vector2(1, num));
+                    float length = Math.Min(300f * timeSinceFreeze, 24f);
+                    Vector2 position = this.Position - Vector2.UnitY * (length * 0.5f);
+                    Draw.Pixel.DrawCentered(position, FGdropColor, new Vector2(1, length));
                 }
             }
             else if (this.splashState == SplashState.splashing)
@@ -210,10 +210,10 @@ class CustomRainBG : Backdrop
                     if (drop != null)
                         drop.remove = true;
                 FGdroplets = new List<Raindrop>();
-                int num = (int)(dropDensity * roomBounds.Width * roomBounds.Height);
+                int dropCount = (int)(dropDensity * roomBounds.Width * roomBounds.Height);
                 if (roomName.StartsWith("lobby", StringComparison.InvariantCultureIgnoreCase))
-                    num = 1;
-                for (int j = 0; j < num; j++)
+                    dropCount = 1;
+                for (int j = 0; j < dropCount; j++)
                 {
                     Raindrop drop = new Raindrop(new Vector2(Calc.Random.Next(roomBounds.X, roomBounds.X + roomBounds.Width), roomBounds.Y));
                     FGdroplets.Add(drop);
@@ -251,9 +251,9 @@ class CustomRainBG : Backdrop
                 }
                 else
                 {
-                    float num = Math.Min(300f * timeSinceFreeze, 18f);
-                    Vector2 position = pos - Vector2.UnitY * (num * 0.5f);
-                    Draw.Pixel.DrawCentered(position, BGdropColor, new Vector2(1, num));
+                    float length = Math.Min(300f * timeSinceFreeze, 18f);
+                    Vector2 position = pos - Vector2.UnitY * (length * 0.5f);
+                    Draw.Pixel.DrawCentered(position, BGdropColor, new Vector2(1, length));
                 }
             }
         }
