@@ -512,7 +512,7 @@ namespace Celeste.Mod.Pelrelio
                             
                         }
                         instance.trailTimer = 0.1f;
-                        Image entToTrail = (Image)player.Get<PlayerSprite>() ?? player.Get<Sprite>();
+                        Image entToTrail = player.Get<PlayerSprite>() ?? player.Get<Sprite>();
                         TrailManager.Add(player.Position, entToTrail, player.Get<PlayerHair>(), new Vector2(Math.Abs(player.Sprite.Scale.X) * (int)player.Facing, player.Sprite.Scale.Y), instance.glowColor, player.Depth + 1, 0.75f, ignoreskips: false, usespritedepth: true);
                     }
                 }

@@ -52,26 +52,26 @@ namespace Celeste.Mod.Pelrelio
            
             int top = (int)Width/8;
             for (int i = 0; i < top; i++)  {
-                rectTop.Draw(Position + new Vector2(8 * i, (float) reduceGlow), new Vector2(0, 8), glowColor);
+                rectTop.Draw(Position + new Vector2(8 * i, reduceGlow), new Vector2(0, 8), glowColor);
             }
 
             for (int j = 0; j < ((top - 2) / 2); j++) 
             {
-               rectBottom.Draw(Position + new Vector2(8 * j, Height - (float) reduceGlow), Vector2.Zero, glowColor);
-               rectBottom.Draw(Position + new Vector2(Width - 8 * (j + 1), Height - (float) reduceGlow), Vector2.Zero, glowColor);
+               rectBottom.Draw(Position + new Vector2(8 * j, Height - reduceGlow), Vector2.Zero, glowColor);
+               rectBottom.Draw(Position + new Vector2(Width - 8 * (j + 1), Height - reduceGlow), Vector2.Zero, glowColor);
             }
 
             if (top % 2 == 1)
             {
-                rectBottom.GetSubtexture(new Rectangle(0, 0, 4, 8)).Draw(Position + new Vector2(Width / 2 - 4 * 3, Height - (float) reduceGlow), Vector2.Zero, glowColor);
-                rectBottom.GetSubtexture(new Rectangle(0, 0, 4, 8)).Draw(Position + new Vector2(Width / 2 + 2 * 4, Height - (float) reduceGlow), Vector2.Zero, glowColor);
+                rectBottom.GetSubtexture(new Rectangle(0, 0, 4, 8)).Draw(Position + new Vector2(Width / 2 - 4 * 3, Height - reduceGlow), Vector2.Zero, glowColor);
+                rectBottom.GetSubtexture(new Rectangle(0, 0, 4, 8)).Draw(Position + new Vector2(Width / 2 + 2 * 4, Height - reduceGlow), Vector2.Zero, glowColor);
             }
 
             platformBottomMiddle.Draw(Position + new Vector2((Width / 2) - 8, Height), Vector2.Zero, glowColor);
             
 
-            rectLeft.GetSubtexture(new Rectangle(0, 0, 8, 5)).Draw(Position + new Vector2((float) reduceGlow, 0), new Vector2(8, 0), glowColor);
-            rectRight.GetSubtexture(new Rectangle(0, 0, 8, 5)).Draw(Position + new Vector2(Width - (float) reduceGlow, 0), Vector2.Zero, glowColor);
+            rectLeft.GetSubtexture(new Rectangle(0, 0, 8, 5)).Draw(Position + new Vector2(reduceGlow, 0), new Vector2(8, 0), glowColor);
+            rectRight.GetSubtexture(new Rectangle(0, 0, 8, 5)).Draw(Position + new Vector2(Width - reduceGlow, 0), Vector2.Zero, glowColor);
 
             rectTopLeft.GetSubtexture(new Rectangle(0, 0, 8 - reduceGlow, 8 - reduceGlow)).Draw(Position, new Vector2(8 - reduceGlow, 8 - reduceGlow), glowColor);
             rectTopRight.GetSubtexture(new Rectangle(reduceGlow, 0, 8 - reduceGlow, 8 - reduceGlow)).Draw(Position + new Vector2(Width, 0), new Vector2(0, 8 - reduceGlow), glowColor);

@@ -83,13 +83,13 @@ namespace Celeste.Mod.Pelrelio
         private static int CustomNormalUpdate(On.Celeste.Player.orig_NormalUpdate orig, Player player)
         {
             if (player.Holding == null && player.CanDash) { player.Speed += ExcessBoost(player); }
-            bool frictionCaret = false;
+            bool leftRisingGround = false;
             if (player.LiftSpeed.Y < 0f && player.Speed.Y >= 0f)
             {
-                if ((bool)wasOnGround.GetValue(player) && !(bool)onGround.GetValue(player)) { frictionCaret = true; }
+                if ((bool)wasOnGround.GetValue(player) && !(bool)onGround.GetValue(player)) { leftRisingGround = true; }
             }
             int i = orig.Invoke(player);
-            if (frictionCaret) player.Speed.Y += ExcessBoost(player).Y;
+            if (leftRisingGround) player.Speed.Y += ExcessBoost(player).Y;
             return i;
         }
 
@@ -136,8 +136,8 @@ namespace Celeste.Mod.Pelrelio
     [Tracked(false)]
     class BoostCapTrigger : Trigger
     {
-        float xCap = 250f;
-        float yCap = -130f;
+        float xCap = vanillaXCap;
+        float yCap = vanillaYCap;
         private const float vanillaXCap = 250f;
         private const float vanillaYCap = -130f;
         public BoostCapTrigger(EntityData data, Vector2 offset)
@@ -198,7 +198,7 @@ namespace Celeste.Mod.Pelrelio
         int direction;
         Vector2 boostSpeed;
         EntityData myData;
-        private MTexture[] t = new MTexture[4];
+        private MTexture[] textures = new MTexture[4];
         private Color outline = Color.WhiteSmoke;
 
         public BoostPad(EntityData data, Vector2 offset) : base(data.Position + offset, data.Width, data.Height, true)
@@ -210,42 +210,42 @@ namespace Celeste.Mod.Pelrelio
             {
                 case 0:
                     boostSpeed = new Vector2(boost, 0f);
-                    t[0] = GFX.Game["objects/pelrelio/boostpad/boostpad2"];
-                    t[1] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
+                    textures[0] = GFX.Game["objects/pelrelio/boostpad/boostpad2"];
+                    textures[1] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
                     break;
 
                 case 1:
                     boostSpeed = new Vector2(-1f * boost, 0f);
-                    t[0] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
-                    t[1] = GFX.Game["objects/pelrelio/boostpad/boostpad2"];
+                    textures[0] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
+                    textures[1] = GFX.Game["objects/pelrelio/boostpad/boostpad2"];
                     break;
 
                 case 2:
                     boostSpeed = new Vector2(0f, -1f * boost);
-                    t[0] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
-                    t[1] = GFX.Game["objects/pelrelio/boostpad/boostpad3"];
+                    textures[0] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
+                    textures[1] = GFX.Game["objects/pelrelio/boostpad/boostpad3"];
                     break;
 
                 case 3:
                     boostSpeed = new Vector2(0f, boost);
-                    t[0] = GFX.Game["objects/pelrelio/boostpad/boostpad3"];
-                    t[1] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
+                    textures[0] = GFX.Game["objects/pelrelio/boostpad/boostpad3"];
+                    textures[1] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
                     break;
 
                 default:
                     boostSpeed = new Vector2(0f, 0f);
-                    t[0] = t[1] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
+                    textures[0] = textures[1] = GFX.Game["objects/pelrelio/boostpad/boostpad1"];
                     break;
             }
             if (direction <= 1 && (int)Height / 8 % 2 == 1)
                 {
-                t[2] = t[0].GetSubtexture(new Rectangle(0, 4, 8, 4));
-                t[3] = t[1].GetSubtexture(new Rectangle(0, 0, 8, 4));
+                textures[2] = textures[0].GetSubtexture(new Rectangle(0, 4, 8, 4));
+                textures[3] = textures[1].GetSubtexture(new Rectangle(0, 0, 8, 4));
                 }
             else if (direction >= 2 && (int)Width / 8 % 2 == 1)
                 {
-                t[2] = t[0].GetSubtexture(new Rectangle(4, 0, 4, 8));
-                t[3] = t[1].GetSubtexture(new Rectangle(0, 0, 4, 8));
+                textures[2] = textures[0].GetSubtexture(new Rectangle(4, 0, 4, 8));
+                textures[3] = textures[1].GetSubtexture(new Rectangle(0, 0, 4, 8));
                 }
         }
 
@@ -277,13 +277,13 @@ namespace Celeste.Mod.Pelrelio
                 {
                     if (height % 2 == 1)
                     {
-                        t[2].Draw(Position + new Vector2(8 * i, 0));
-                        t[3].Draw(Position + new Vector2(8 * i, height * 8 - 4));
+                        textures[2].Draw(Position + new Vector2(8 * i, 0));
+                        textures[3].Draw(Position + new Vector2(8 * i, height * 8 - 4));
                     }
                     for (int j = 0; j < height / 2; j++)
                     {
-                        t[0].Draw(Position + new Vector2(8 * i, (height / 2f - j - 1) * 8));
-                        t[1].Draw(Position + new Vector2(8 * i, (height / 2f + j) * 8));
+                        textures[0].Draw(Position + new Vector2(8 * i, (height / 2f - j - 1) * 8));
+                        textures[1].Draw(Position + new Vector2(8 * i, (height / 2f + j) * 8));
                     }
                 }
             }
@@ -293,13 +293,13 @@ namespace Celeste.Mod.Pelrelio
                 {
                     if (width % 2 == 1)
                     {
-                        t[2].Draw(Position + new Vector2(0, 8 * i));
-                        t[3].Draw(Position + new Vector2(width * 8 - 4, 8 * i));
+                        textures[2].Draw(Position + new Vector2(0, 8 * i));
+                        textures[3].Draw(Position + new Vector2(width * 8 - 4, 8 * i));
                     }
                     for (int j = 0; j < width / 2; j++)
                     {
-                        t[0].Draw(Position + new Vector2((width / 2f - j - 1) * 8, 8 * i));
-                        t[1].Draw(Position + new Vector2((width / 2f + j) * 8, 8 * i));
+                        textures[0].Draw(Position + new Vector2((width / 2f - j - 1) * 8, 8 * i));
+                        textures[1].Draw(Position + new Vector2((width / 2f + j) * 8, 8 * i));
                     }
                 }
             }
@@ -385,8 +385,8 @@ namespace Celeste.Mod.Pelrelio
             });
             sprite.Add("disabled", "white", 0.07f);
             sprite.Play("idle", false, false);
-            sprite.Origin.X = (float)(sprite.Width / 2);
-            sprite.Origin.Y = (float)sprite.Height;
+            sprite.Origin.X = sprite.Width / 2;
+            sprite.Origin.Y = sprite.Height;
         }
 
         private static Spring.Orientations getOrientation(string s)
@@ -519,11 +519,11 @@ namespace Celeste.Mod.Pelrelio
         {
             xSpeed = data.Float("xSpeed", 0f);
             ySpeed = data.Float("ySpeed", 0f);
-            xSet = getFixedSpeedSetting((data.Attr("xMovement", "unset")));
-            ySet = getFixedSpeedSetting((data.Attr("yMovement", "unset")));
+            xSet = getFixedSpeedSetting(data.Attr("xMovement", "unset"));
+            ySet = getFixedSpeedSetting(data.Attr("yMovement", "unset"));
         }
 
-        private static @FixedSpeedSetting getFixedSpeedSetting(string setting)
+        private static FixedSpeedSetting getFixedSpeedSetting(string setting)
         {
             setting = setting.ToLower();
             if (setting == "set") return FixedSpeedSetting.Set;
