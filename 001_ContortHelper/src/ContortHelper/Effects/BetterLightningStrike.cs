@@ -57,7 +57,7 @@ namespace ContortHelper
             for (int i = 0; i < 5; i++)
             {
                 on = true;
-                yield return (float) (1f - (i / 5f)) * 0.1f;
+                yield return (1f - (i / 5f)) * 0.1f;
                 scale -= 0.2f;
                 on = false;
                 strike.Wiggle(random);

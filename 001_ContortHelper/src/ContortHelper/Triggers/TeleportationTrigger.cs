@@ -388,26 +388,26 @@ namespace ContortHelper {
                 yield break;
             while (this.active) {
                 switch (player) {
-                    case var _ when player.Left < (float) bounds.Left:
-                        player.Left = (float) bounds.Left;
+                    case var _ when player.Left < bounds.Left:
+                        player.Left = bounds.Left;
                         player.OnBoundsH();
                         break;
-                    case var _ when player.Right > (float) bounds.Right:
-                        player.Right = (float) bounds.Right;
+                    case var _ when player.Right > bounds.Right:
+                        player.Right = bounds.Right;
                         player.OnBoundsH();
                         break;
-                    case var _ when player.Top < (float) bounds.Top:
-                        player.Top = (float) bounds.Top;
+                    case var _ when player.Top < bounds.Top:
+                        player.Top = bounds.Top;
                         player.OnBoundsV();
                         break;
-                    case var _ when player.Bottom > (float) bounds.Bottom:
+                    case var _ when player.Bottom > bounds.Bottom:
                         switch (SaveData.Instance.Assists.Invincible) {
                             case true:
                                 player.Play("event:/game/general/assist_screenbottom");
-                                player.Bounce((float) bounds.Bottom);
+                                player.Bounce(bounds.Bottom);
                                 break;
                             default: {
-                                if (player != null && !player.Dead && player.Bottom > (float) bounds.Bottom)
+                                if (player != null && !player.Dead && player.Bottom > bounds.Bottom)
                                     player.Die(Vector2.Zero);
                                 break;
                             }
@@ -515,7 +515,7 @@ namespace ContortHelper {
                 int dashes = player.Dashes;
                 Facings facing = player.Facing;
                 Leader leader = player.Leader;
-                foreach (Follower follower in leader.Followers.Where(f => (object) f.Entity != null)) {
+                foreach (Follower follower in leader.Followers.Where(f => f.Entity != null)) {
                     follower.Entity.AddTag(Tags.Global);
                     level.Session.DoNotLoad.Add(follower.ParentEntityID);
                 }
@@ -612,15 +612,15 @@ namespace ContortHelper {
                         break;
                 }
 
-                Vector2 value = player.Position - oldPlayerPosition;
-                foreach (Follower follower in leader.Followers.Where(f => (object)f.Entity != null)) {
-                    follower.Entity.Position += value;
+                Vector2 moved = player.Position - oldPlayerPosition;
+                foreach (Follower follower in leader.Followers.Where(f => f.Entity != null)) {
+                    follower.Entity.Position += moved;
                     follower.Entity.RemoveTag(Tags.Global);
                     level.Session.DoNotLoad.Remove(follower.ParentEntityID);
                 }
 
                 for (int i = 0; i < leader.PastPoints.Count; i++)
-                    leader.PastPoints[i] += value;
+                    leader.PastPoints[i] += moved;
 
                 leader.TransferFollowers();
                 this.AfterTeleporting(player);
@@ -692,23 +692,23 @@ namespace ContortHelper {
                 }
                 switch (ContortSettings.CanContinue(ContortModule.Settings.GlitchEffects) && !this.noEffects) {
                     case true when this.endGlitchDuration != 0.0f && this.glitchMultiplier != 0.0f: {
-                        Tween tweenAck =
+                        Tween tweenOut =
                             Tween.Create(Tween.TweenMode.Oneshot, this.endGlitchEaser, this.endGlitchDuration, true);
-                        tweenAck.OnUpdate = t => Glitch.Value = this.glitchMultiplier * (1f - t.Eased);
-                        player.Add(tweenAck);
+                        tweenOut.OnUpdate = t => Glitch.Value = this.glitchMultiplier * (1f - t.Eased);
+                        player.Add(tweenOut);
                         break;
                     }
                 }
                 switch (ContortSettings.CanContinue(ContortModule.Settings.AnxietyEffects) && !this.noEffects) {
                     case true when this.endAnxietyDuration != 0.0f && this.anxietyMultiplier != 0.0f: {
-                        Tween tweenAck = Tween.Create(Tween.TweenMode.Oneshot, this.endAnxietyEaser,
+                        Tween tweenOut = Tween.Create(Tween.TweenMode.Oneshot, this.endAnxietyEaser,
                             this.endAnxietyDuration, true);
-                        tweenAck.OnUpdate = t => {
+                        tweenOut.OnUpdate = t => {
                             Distort.AnxietyOrigin = new Vector2((player.Center.X - camera.X) / 320f,
                                 (player.Center.Y - camera.Y) / 180f);
                             Distort.Anxiety = this.anxietyMultiplier * (1f - t.Eased);
                         };
-                        player.Add(tweenAck);
+                        player.Add(tweenOut);
                         break;
                     }
                 }
@@ -776,7 +776,7 @@ namespace ContortHelper {
                         break;
                 }
                 Draw.Circle(this.toTeleportTo.Value, (float) (Math.Abs(
-                    Math.Sin((double) (this.Scene.TimeActive * 5f)) + 2.0) * 2.0), Color.Yellow, 10);
+                    Math.Sin(this.Scene.TimeActive * 5f) + 2.0) * 2.0), Color.Yellow, 10);
             }
             if (!this.toSpawnTo.HasValue) return;
             switch (this.Collider) {
@@ -786,7 +786,7 @@ namespace ContortHelper {
             }
             Draw.Circle(this.toSpawnTo.Value,
                 (float) (Math.Abs(
-                    Math.Sin((double) (this.Scene.TimeActive * 5f) + Math.PI) + 2.0) * 2.0),
+                    Math.Sin(this.Scene.TimeActive * 5f + Math.PI) + 2.0) * 2.0),
                 Color.YellowGreen, 10);
         }
     }

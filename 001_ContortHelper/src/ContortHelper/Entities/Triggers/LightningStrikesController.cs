@@ -116,8 +116,8 @@ namespace ContortHelper
                             !Calc.Chance(Calc.Random, chanceOfFlashOverPlayer));
 
                 // This part spawns in all the lightning strikes
-                int bounds = (int) Calc.Range(Calc.Random, amount.X, amount.Y);
-                for (int i = 0; i < bounds; i++) LightningStrikeTrigger.SpawnLightningStrike(
+                int count = (int) Calc.Range(Calc.Random, amount.X, amount.Y);
+                for (int i = 0; i < count; i++) LightningStrikeTrigger.SpawnLightningStrike(
                     level,
                     LightningStrikeTrigger.RandomVisibleStrikePosition(level),
                     depth,
