@@ -1,4 +1,4 @@
-// ContortHelper's effect jobs C2–C6: custom shader effects, lightning, confetti, burst zones and lights.
+// ContortHelper's effects: custom shader effects, lightning, confetti, burst zones and lights.
 using System;
 using System.IO;
 using System.Linq;
@@ -41,7 +41,7 @@ namespace Tests {
         private static VertexLight Vertex(LightSource light) => Field<VertexLight>(light, "Vertex");
         private static BloomPoint Bloom(LightSource light) => Field<BloomPoint>(light, "Bloom");
 
-        // ---- C2 custom shader effects ----
+        // ---- custom shader effects ----
 
         [Fact]
         public void CustomEffectTriggerAppliesItsEffectToTheGameplayBufferOnce() {
@@ -141,7 +141,7 @@ namespace Tests {
             }
         }
 
-        // ---- C3 lightning ----
+        // ---- lightning ----
 
         [Fact]
         public void SpecificLightningStrikeTriggerStrikesAtItsNodesInItsColour() {
@@ -198,7 +198,7 @@ namespace Tests {
             }
         }
 
-        // ---- C4 confetti ----
+        // ---- confetti ----
 
         [Fact]
         public void ConfettiSpawnerBurstsConfettiThatFallsFadesAndIsRemoved() {
@@ -264,7 +264,7 @@ namespace Tests {
             Assert.All(confetti, c => Assert.Equal(Host.Player.Center, c.Position));
         }
 
-        // ---- C5 burst zone ----
+        // ---- burst zone ----
 
         [Fact]
         public void BurstZoneControllerBurstsAtRandomPointsOfTheRoom() {
@@ -290,7 +290,7 @@ namespace Tests {
             } finally { ContortModule.Settings.CustomEffects = true; }
         }
 
-        // ---- C6 lights ----
+        // ---- lights ----
 
         [Fact]
         public void LightSourceLightsTheGameplayInItsColourUnderEachName() {

@@ -1,4 +1,4 @@
-// ContortHelper's trigger jobs C7-C13, each played from a small map through the loaded module, and the rules they rest on.
+// ContortHelper's triggers, each played from a small map through the loaded module, and the rules they rest on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,7 +43,7 @@ namespace Tests {
             Host.Level.LoadLevel(Player.IntroTypes.Respawn);
         }
 
-        // ---- C7 conditional momentum ----
+        // ---- conditional momentum ----
 
         [Fact]
         public void ConditionalMomentumTriggerSetsTheSpeedOfAPlayerAtRest() {
@@ -87,7 +87,7 @@ namespace Tests {
             Assert.Equal(new Vector2(x, y), Modify($"conditionalOperation=\"GreaterThan\" conditionalModifierX=\"-1000\" momentumOperation=\"{operation}\" " +
                                                    $"momentumModifierX=\"2\" momentumModifierY=\"4\" {only}", new Vector2(10f, 20f)));
 
-        // ---- C8 teleportation ----
+        // ---- teleportation ----
 
         [Fact]
         public void TeleportationTriggerLoadsTheNamedRoomAndPutsThePlayerAtTheTaggedTarget() {
@@ -160,7 +160,7 @@ namespace Tests {
             }
         }
 
-        // ---- C9 hi-res snow ----
+        // ---- hi-res snow ----
 
         [Fact]
         public void ParticleBackdropShowsSnowInItsRoomAndFadesItOutElsewhere() {
@@ -206,7 +206,7 @@ namespace Tests {
             Assert.Null(Host.Level.HiresSnow);
         }
 
-        // ---- C10 patched camera triggers ----
+        // ---- patched camera triggers ----
 
         [Theory]
         [InlineData("PatchedCameraOffsetTrigger", "cameraX=\"1\" cameraY=\"-1\"")]
@@ -227,7 +227,7 @@ namespace Tests {
             Assert.Equal((Vector2.Zero, Vector2.Zero, Vector2.One), (Host.Level.CameraOffset, dead.CameraAnchor, dead.CameraAnchorLerp));
         }
 
-        // ---- C11 wind ----
+        // ---- wind ----
 
         [Fact]
         public void WindTriggerSetsTheLevelsWindAndItsControllersTarget() {
@@ -238,7 +238,7 @@ namespace Tests {
             Assert.Equal((new Vector2(400f, -20f), new Vector2(400f, -20f)), (Host.Level.Wind, (Vector2) target));
         }
 
-        // ---- C12 trigger bases (their subclasses below, placed by their map names) ----
+        // ---- trigger bases (their subclasses below, placed by their map names) ----
 
         [Theory]
         [InlineData("Counting")]
@@ -304,7 +304,7 @@ namespace Tests {
             Assert.True(StepUntil(() => StringStorageTrigger.Store.Count == 0, 120, Keys.Right));
         }
 
-        // ---- C13 attribute helpers ----
+        // ---- attribute helpers ----
 
         [Fact]
         public void AttributeHelpersReadEachTypeAndFallBackToTheirDefaults() {

@@ -1,4 +1,4 @@
-// Pelrelio's module start (P1) and time stop (P2), through the module as the host loads it and small maps.
+// Pelrelio's module start and time stop, through the module as the host loads it and small maps.
 using System;
 using System.Linq;
 using Celeste;

@@ -1,4 +1,4 @@
-// Pelrelio's jobs P3-P10, each played from a small map through the loaded module, and the rules they rest on.
+// Pelrelio's movement and effects (boost caps and pads, wallbounce, springs, fixed speed, rain, wipes, absorb orbs), each played from a small map through the loaded module, and the rules they rest on.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -10,7 +10,7 @@ using Monocle;
 using Xunit;
 
 namespace Tests {
-    public class PelrelioJobsTests {
+    public class PelrelioMovementAndEffectsTests {
         private const string CapTrigger = "<pelrelio.boostcaptrigger id=\"1\" x=\"0\" y=\"0\" width=\"100\" height=\"184\" horizontalCap=\"350\" verticalCap=\"200\"/>";
 
         private static Solid Floor => Host.Level.Entities.OfType<SolidTiles>().First();
@@ -24,7 +24,7 @@ namespace Tests {
         private static T Private<T>(object owner, string field) =>
             (T) owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
-        // ---- P3 boost cap ----
+        // ---- boost cap ----
 
         [Theory]
         [InlineData(350f, 200f, 400f, -300f, 350f, -305f)]
@@ -55,7 +55,7 @@ namespace Tests {
             Assert.Equal((250f, -130f), (PelrelioModule.Session.xCap, PelrelioModule.Session.yCap));
         }
 
-        // ---- P4 boost pad ----
+        // ---- boost pad ----
 
         [Theory]
         [InlineData(0, 300f, 0f)]
@@ -68,7 +68,7 @@ namespace Tests {
             Assert.Equal(new Vector2(x, y), Host.Player.LiftSpeed);
         }
 
-        // ---- P5 dejank wallbounce ----
+        // ---- dejank wallbounce ----
 
         private const string Dejank = "<pelrelio.dejankwallbounce id=\"2\" x=\"0\" y=\"0\" width=\"100\" height=\"184\" amount=\"1\"/>";
 
@@ -95,7 +95,7 @@ namespace Tests {
             Assert.True(Host.Player.Speed.Y < 0f);
         }
 
-        // ---- P6 fixed launch spring ----
+        // ---- fixed launch spring ----
 
         [Theory]
         [InlineData("", 100, 160, 0, Keys.Right, 100f, 136f)]
@@ -128,7 +128,7 @@ namespace Tests {
             Assert.Equal("objects/mine/spring/00", Host.Level.Entities.OfType<Spring>().First().Get<Sprite>().Texture.AtlasPath);
         }
 
-        // ---- P7 fixed speed ----
+        // ---- fixed speed ----
 
         [Fact]
         public void FixedSpeedTriggerHoldsThePlayersSpeedInsideAndAfter() {
@@ -152,7 +152,7 @@ namespace Tests {
             Assert.Equal((0f, 160f), (Host.Player.Speed.X, Host.Player.Y));
         }
 
-        // ---- P8 rain ----
+        // ---- rain ----
 
         private const string Rain = "<Backgrounds><pelrelio.rainbg/></Backgrounds>";
         private static CustomRainBG.Raindrop[] Drops => Host.Level.Entities.OfType<CustomRainBG.Raindrop>().ToArray();
@@ -206,7 +206,7 @@ namespace Tests {
             Assert.Single(Drops);
         }
 
-        // ---- P9 screen wipes ----
+        // ---- screen wipes ----
 
         [Theory]
         [InlineData("Celeste.Mod.Pelrelio.BananaWipe")]
@@ -224,7 +224,7 @@ namespace Tests {
             Assert.DoesNotContain(level.Wipe, level.RendererList.Renderers);
         }
 
-        // ---- P10 colored absorb orb ----
+        // ---- colored absorb orb ----
 
         [Fact]
         public void ColoredAbsorbOrbKeepsItsColourWhileFadingAndArrivesBeforeAPlainOne() {
